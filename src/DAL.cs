@@ -17,7 +17,7 @@ namespace CIS_Generation
         /// </summary>
         public int execute_sprc_with_return(string procedure, Hashtable parameters)
         {
-            using (MySqlConnection connection = new MySqlConnection())
+            using (MySqlConnection connection = Open())
             {
                 return Convert.ToInt32(Command(connection, procedure, parameters).ExecuteScalar());
             }
@@ -25,16 +25,21 @@ namespace CIS_Generation
 
         public void execute_sprc(string procedure, Hashtable parameters)
         {
-            using (MySqlConnection connection = new MySqlConnection())
+            using (MySqlConnection connection = Open())
             {
                 Command(connection, procedure, parameters).ExecuteNonQuery();
             }
         }
 
+        private static MySqlConnection Open()
+        {
+            MySqlConnection connection = new MySqlConnection(ConfigurationManager.ConnectionStrings["CIS_Generation"].ConnectionString);
+            connection.Open();
+            return connection;
+        }
+
         private static MySqlCommand Command(MySqlConnection connection, string procedure, Hashtable parameters)
         {
-            connection.ConnectionString = ConfigurationManager.ConnectionStrings["CIS_Generation"].ConnectionString;
-            connection.Open();
             MySqlCommand command = new MySqlCommand(procedure, connection);
             command.CommandType = CommandType.StoredProcedure;
             foreach (DictionaryEntry entry in parameters)
