@@ -8,6 +8,8 @@ using System.Data;
 using System.Web;
 using System.Web.Http;
 using System.Linq;
+using System.Net;
+using System.ServiceModel.Web;
 using System.Configuration;
 using System.Xml;
 using System.Xml.Linq;
@@ -24,6 +26,7 @@ namespace CIS_Generation
             Hashtable htitem = new Hashtable();
             DAL objdal = new DAL();
             String returnData = String.Empty;
+            int outputparam = 0;
             // This placeholder body is handed to callApi by ref, so unless callApi overwrites it,
             // this JSON text is what gets logged and then parsed as XML below.
             returnData = "{\r\n    \"policy_number\":\"\",\r\n    \"statusCode\":\"0\",\r\n    \"statusDesc\":\"Data Received Sucessfully\",\r\n    \"errMsg\":\"\",\r\n    \"proposal_number\":\"\",\r\n    \"PDFarray\":\"<byteArray>\"\r\n}";
@@ -34,7 +37,7 @@ namespace CIS_Generation
                 htitem.Clear();
                 htitem.Add("@RequestUri", "https://esbsit.insurer.example/CIS_Generation/Service1.svc/CIS_Generation");
                 htitem.Add("@RequestMessage", jsonOut);
-                int outputparam = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
+                outputparam = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
                 
                 ReqStruct token_root = new ReqStruct(); 
                 System.Web.Script.Serialization.JavaScriptSerializer js_token = new System.Web.Script.Serialization.JavaScriptSerializer();
@@ -198,7 +201,13 @@ namespace CIS_Generation
             catch (Exception ex)
             {
                 string error = ex.Message.ToString();
-                return ex.Message.ToString() + ":- " + ex.StackTrace.ToString();
+                // The details complete the inbound log row; the caller gets a failure without them.
+                htitem.Clear();
+                htitem.Add("@Id", outputparam);
+                htitem.Add("@ResMessage", error + ":- " + ex.StackTrace.ToString());
+                objdal.execute_sprc("SP_UpdateLogs", htitem);
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.InternalServerError;
+                return "The proposal could not be processed";
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web.Script.Serialization;
@@ -150,13 +151,18 @@ namespace CIS_Generation.Tests
         }
 
         [Fact]
-        public void MissingProductCode_AnswersWithTheExceptionAndSendsNothing()
+        public void MissingProductCode_FailsWithoutDetailsAndLogsTheException()
         {
             Dictionary<string, object> proposal = Proposal(null);
-            string answer = Post(proposal);
-            Assert.StartsWith("Object reference not set to an instance of an object:- ", answer);
-            Assert.Contains("CIS_Generation.Service1.CIS_Serv", answer);
-            Assert.Single(Rows((string)proposal["proposal_number"]));
+            HttpWebResponse response = (HttpWebResponse)Assert.Throws<WebException>(() => Post(proposal)).Response;
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                Assert.DoesNotContain("CIS_Generation.Service1.CIS_Serv", reader.ReadToEnd());
+            }
+            string logged = Rows((string)proposal["proposal_number"]).Single()[2];
+            Assert.StartsWith("Object reference not set to an instance of an object:- ", logged);
+            Assert.Contains("CIS_Generation.Service1.CIS_Serv", logged);
         }
 
         [Fact]
