@@ -136,52 +136,52 @@ namespace CIS_Generation
                 // The outbound XML is logged as its own row, and that row's id is used to attach
                 // the raw downstream response.
                 htitem.Clear();
-                htitem.Add("@RequestUri", underlying_url.ToString());
+                htitem.Add("@RequestUri", underlying_url);
                 htitem.Add("@RequestMessage", xmlOut1);
                 int outputparam1 = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
 
                 htitem.Clear();
                 htitem.Add("@Id", outputparam1);
-                htitem.Add("@ResMessage", returnData.ToString());
+                htitem.Add("@ResMessage", returnData);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
 
                 // The response from the document service is wrapped in a synthetic <root> element
                 // so it always has a single root element for XmlSerializer, which matches the
                 // XmlRoot name expected by Resp_Struct.
                 returnData = "<root>" + returnData + "</root>";
-                Resp_Struct DetailsSetup = DeserializeFromXml<Resp_Struct>((returnData));
+                Resp_Struct DetailsSetup = DeserializeFromXml<Resp_Struct>(returnData);
                 Json_Resp token = new Json_Resp();
 
                 if (DetailsSetup.BitlyURL != null)
                 {
-                    token.Bitly_URL = DetailsSetup.BitlyURL.ToString();
+                    token.Bitly_URL = DetailsSetup.BitlyURL;
                 }
                 else token.Bitly_URL = ""; 
 
                 if (DetailsSetup.StatusCode != null)
                 {
-                    token.statusCode = DetailsSetup.StatusCode.ToString();
+                    token.statusCode = DetailsSetup.StatusCode;
                 }
                 else token.statusCode = "0";
 
                 if (DetailsSetup.StatusDesc != null)
                 {
-                    token.statusDesc = DetailsSetup.StatusDesc.ToString();
+                    token.statusDesc = DetailsSetup.StatusDesc;
                 }
 
                 if (DetailsSetup.ErrMsg != null)
                 {
-                    token.errMsg = DetailsSetup.ErrMsg.ToString();
+                    token.errMsg = DetailsSetup.ErrMsg;
                 }
 
                 if (DetailsSetup.ProposalNumber != null)
                 {
-                    token.proposal_number = DetailsSetup.ProposalNumber.ToString();
+                    token.proposal_number = DetailsSetup.ProposalNumber;
                 }
 
                 if (DetailsSetup.PolicyNumber != null)
                 {
-                    token.policy_number = DetailsSetup.PolicyNumber.ToString();
+                    token.policy_number = DetailsSetup.PolicyNumber;
                 }
 
                 System.Web.Script.Serialization.JavaScriptSerializer jt = new System.Web.Script.Serialization.JavaScriptSerializer();
@@ -191,7 +191,7 @@ namespace CIS_Generation
                 // caller, pairing the inbound request with the outbound reply.
                 htitem.Clear();
                 htitem.Add("@Id", outputparam);
-                htitem.Add("@ResMessage", jsonMsg.ToString());
+                htitem.Add("@ResMessage", jsonMsg);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
                 return jsonMsg;
                 
@@ -200,11 +200,11 @@ namespace CIS_Generation
             }
             catch (Exception ex)
             {
-                string error = ex.Message.ToString();
+                string error = ex.Message;
                 // The details complete the inbound log row; the caller gets a failure without them.
                 htitem.Clear();
                 htitem.Add("@Id", outputparam);
-                htitem.Add("@ResMessage", error + ":- " + ex.StackTrace.ToString());
+                htitem.Add("@ResMessage", error + ":- " + ex.StackTrace);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
                 WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.InternalServerError;
                 return "The proposal could not be processed";
