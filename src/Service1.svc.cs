@@ -39,11 +39,10 @@ namespace CIS_Generation
                 htitem.Add("@RequestMessage", jsonOut);
                 outputparam = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
                 
-                ReqStruct token_root = new ReqStruct(); 
                 System.Web.Script.Serialization.JavaScriptSerializer js_token = new System.Web.Script.Serialization.JavaScriptSerializer();
                 // Round-tripping through JSON gives a separate copy of the request, so the mapping
                 // below never changes the object that was logged.
-                token_root = js_token.Deserialize<ReqStruct>(jsonOut);
+                ReqStruct token_root = js_token.Deserialize<ReqStruct>(jsonOut);
 
                 Root request_root = new Root();
                 request_root.DocumentId = "615";
@@ -106,14 +105,12 @@ namespace CIS_Generation
                 request_root.PolicyholderEmailId = token_root.customer_email;
                 request_root.IntermediaryEmailId = token_root.agent_email;
 
-                List<Member> tempList = new List<Member>();
                 // A null members list throws here. An empty list leaves Members null, so no
                 // members element is written.
                 if (token_root.members.Count > 0)
                 {
-                    tempList = token_root.members;
                     List<Members> rootMemList = new List<Members>();
-                    foreach (Member mem in tempList)
+                    foreach (Member mem in token_root.members)
                     {
                         Members memTemp = new Members();
                         memTemp.SumInsured = mem.sum_insured;
@@ -268,14 +265,9 @@ namespace CIS_Generation
         }
 
 
-        /// <summary>
-        /// The namespaces object is never passed to Deserialize, so it has no effect on parsing.
-        /// </summary>
         private static T DeserializeFromXml<T>(string xml)
         {
             var serializer = new XmlSerializer(typeof(T));
-            var namespaces = new XmlSerializerNamespaces();
-            namespaces.Add(string.Empty, string.Empty);
 
             using (StringReader textReader = new StringReader(xml))
             {
