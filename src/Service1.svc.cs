@@ -6,7 +6,6 @@ using System.Collections;
 using System.Xml.Serialization;
 using System.Data;
 using System.Web;
-using System.Web.Http;
 using System.Linq;
 using System.Net;
 using System.ServiceModel.Web;
