@@ -25,7 +25,7 @@ namespace CIS_Generation
             Hashtable htitem = new Hashtable();
             DAL objdal = new DAL();
             String returnData = String.Empty;
-            int outputparam = 0;
+            int inboundLogId = 0;
             // This placeholder body is handed to callApi by ref, so unless callApi overwrites it,
             // this JSON text is what gets logged and then parsed as XML below.
             returnData = "{\r\n    \"policy_number\":\"\",\r\n    \"statusCode\":\"0\",\r\n    \"statusDesc\":\"Data Received Sucessfully\",\r\n    \"errMsg\":\"\",\r\n    \"proposal_number\":\"\",\r\n    \"PDFarray\":\"<byteArray>\"\r\n}";
@@ -36,7 +36,7 @@ namespace CIS_Generation
                 htitem.Clear();
                 htitem.Add("@RequestUri", "https://esbsit.insurer.example/CIS_Generation/Service1.svc/CIS_Generation");
                 htitem.Add("@RequestMessage", jsonOut);
-                outputparam = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
+                inboundLogId = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
                 
                 System.Web.Script.Serialization.JavaScriptSerializer js_token = new System.Web.Script.Serialization.JavaScriptSerializer();
                 // Round-tripping through JSON gives a separate copy of the request, so the mapping
@@ -134,10 +134,10 @@ namespace CIS_Generation
                 htitem.Clear();
                 htitem.Add("@RequestUri", underlying_url);
                 htitem.Add("@RequestMessage", xmlOut1);
-                int outputparam1 = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
+                int outboundLogId = objdal.execute_sprc_with_return("sp_TPA_InsertServiceLog", htitem);
 
                 htitem.Clear();
-                htitem.Add("@Id", outputparam1);
+                htitem.Add("@Id", outboundLogId);
                 htitem.Add("@ResMessage", returnData);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
 
@@ -183,10 +183,10 @@ namespace CIS_Generation
                 System.Web.Script.Serialization.JavaScriptSerializer jt = new System.Web.Script.Serialization.JavaScriptSerializer();
                 string jsonMsg = jt.Serialize(token);
 
-                // The first log row, keyed by outputparam, gets the final JSON returned to the
+                // The first log row, keyed by inboundLogId, gets the final JSON returned to the
                 // caller, pairing the inbound request with the outbound reply.
                 htitem.Clear();
-                htitem.Add("@Id", outputparam);
+                htitem.Add("@Id", inboundLogId);
                 htitem.Add("@ResMessage", jsonMsg);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
                 return jsonMsg;
@@ -199,7 +199,7 @@ namespace CIS_Generation
                 string error = ex.Message;
                 // The details complete the inbound log row; the caller gets a failure without them.
                 htitem.Clear();
-                htitem.Add("@Id", outputparam);
+                htitem.Add("@Id", inboundLogId);
                 htitem.Add("@ResMessage", error + ":- " + ex.StackTrace);
                 objdal.execute_sprc("SP_UpdateLogs", htitem);
                 WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.InternalServerError;
